@@ -71,7 +71,7 @@ namespace Plugin
             public void Apply(Sentry.Scope scope, object state)
             {
                 var terminal = Resto.Front.Api.PluginContext.Operations.GetHostTerminal();
-                scope.User = new Sentry.User
+                scope.User = new Sentry.SentryUser
                 {
                     Id = terminal?.Id.ToString()
                 };

@@ -1,3 +1,4 @@
+using System;
 using Plugin.Extensions;
 
 namespace Plugin
@@ -9,8 +10,8 @@ namespace Plugin
         /// </summary>
         public const int PluginLicenseModuleId = 21016318;
 
-        public const string SentryDsn = "https://SENTRY_PUBLIC_KEY@sentry.vendor.example/56";
-        public const string ElkUrl = "https://logs.vendor.example";
+        public static readonly string SentryDsn = Environment.GetEnvironmentVariable("SENTRY_DSN") ?? "https://SENTRY_PUBLIC_KEY@sentry.vendor.example/56";
+        public static readonly string ElkUrl = Environment.GetEnvironmentVariable("ELK_URL") ?? "https://logs.vendor.example";
         /// <summary>
         /// Used as the Sentry release and as a log property on every event.
         /// </summary>

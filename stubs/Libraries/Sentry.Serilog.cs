@@ -11,8 +11,8 @@ namespace Sentry.Serilog
 {
     public class SentrySerilogOptions : SentryOptions
     {
-        public LogEventLevel MinimumBreadcrumbLevel { get; set; } = LogEventLevel.Information;
-        public LogEventLevel MinimumEventLevel { get; set; } = LogEventLevel.Error;
+        public LogEventLevel MinimumBreadcrumbLevel { get; set; }
+        public LogEventLevel MinimumEventLevel { get; set; }
     }
 
     internal sealed class SentrySink : ILogEventSink, IDisposable

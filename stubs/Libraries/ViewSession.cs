@@ -1,5 +1,5 @@
-// Stand-in for the view session library (Awesome.Iiko.ViewSession), which can't be had here: the session
-// belongs to the terminal's screens, so opening and shutting it does nothing.
+// Stand-in for the view session library (Awesome.Iiko.ViewSession), which can't be had here: a plain stand-in,
+// opening and shutting the session does nothing.
 namespace Awesome.Iiko.ViewSession
 {
     public static class ViewSession

@@ -9,14 +9,14 @@ using Xunit;
 /// <summary>Starts the stand-in log store and Sentry server and points the plugin's settings at it.</summary>
 public sealed class Server : IDisposable
 {
-    public readonly List<string> Lines = new();
+    private readonly List<string> lines = new();
     private readonly Process process;
 
     public Server()
     {
         var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Server.dll") + " 5399") { RedirectStandardOutput = true };
         process = Process.Start(start)!;
-        process.OutputDataReceived += (_, e) => { lock (Lines) Lines.Add(e.Data ?? ""); };
+        process.OutputDataReceived += (_, e) => { lock (lines) lines.Add(e.Data ?? ""); };
         process.BeginOutputReadLine();
         PluginTests.WaitFor(() => Received("Listening").Any());
         Environment.SetEnvironmentVariable("ELK_URL", "http://127.0.0.1:5399/");
@@ -25,7 +25,7 @@ public sealed class Server : IDisposable
 
     public string[] Received(string prefix)
     {
-        lock (Lines) return Lines.Where(line => line.StartsWith(prefix)).ToArray();
+        lock (lines) return lines.Where(line => line.StartsWith(prefix)).ToArray();
     }
 
     public void Dispose() => process.Kill();
